@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Names the portraits that can be shown.
+/// </summary>
+public enum Lihui
+{
+    HeiMi,
+    BaiMi
+}
