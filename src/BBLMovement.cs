@@ -63,7 +63,7 @@ public class BBLMovement : MonoBehaviour
         }
     }
 
-    public void FireMissile(float frame, int type)
+    public void FireMissile(float frame, int type = 0)
     {
         animator.Play("BBL_Attack");
         int index = 0;

@@ -174,6 +174,7 @@ public class KianaMoveInEditor : MonoBehaviour
         double time = pd.time;
         // For example, 2.5 s of director time gives frame 150.
         float frame = (float)time * 60f;
+        currentBoss.SpawnCarlingBullet((int)frame);
 
         //读取generated指令
         if (isReadTriggered)
@@ -466,10 +467,12 @@ public class KianaMoveInEditor : MonoBehaviour
 
     public void SetUpBoxActive(int isActive)
     {
+        if (isActive != 0) SetUpBoxActive(); else SetUpBoxInActive();
     }
 
     public void SetDownBoxActive(int isActive)
     {
+        if (isActive != 0) SetDownBoxActive(); else SetDownBoxInActive();
     }
 
     public void ResumeAttackType()
@@ -688,12 +691,12 @@ public class KianaMoveInEditor : MonoBehaviour
             File.WriteAllText(path, "");
         }
 
-        // Writes the count, then one "frame:number" line per queued entry.
+        // Writes the count, then ",frame:number" per queued entry, as ReadFileToEnermyDict reads it.
         StreamWriter sw = new StreamWriter(path, true);
-        sw.WriteLine(enermyList.Count);
+        sw.Write(enermyList.Count);
         foreach((float, EnermyType) tuple in enermyList)
         {
-            sw.WriteLine(tuple.Item1 + ":" + ((int)tuple.Item2).ToString());
+            sw.Write("," + tuple.Item1 + ":" + ((int)tuple.Item2).ToString());
         }
         sw.Close();
     }
