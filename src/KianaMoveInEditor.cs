@@ -400,6 +400,7 @@ public class KianaMoveInEditor : MonoBehaviour
             {
                 SetUpBoxInActive();
             }
+            cameraShake.shakeDuration = 0.3f;
         }
         else
         {

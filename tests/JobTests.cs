@@ -93,13 +93,13 @@ public class StageTests : GameTest
 
         Assert.Contains("KianaWithHat plays KianaGround", Run("touch 900"));
         Assert.Equal(-1.9f, k.transform.position.y, 3);
-        Assert.True(k.downBox.enabled && !k.upBox.enabled);
+        Assert.True(k.downBox.enabled && !k.upBox.enabled && k.cameraShake.shakeDuration > 0);
         Run("wait 1");
         Assert.True(k.transform.position.y <= -2f);
 
         Assert.Contains("KianaWithHat plays KianaAirAttackUp", Run("touch 100"));
         Assert.Equal(2f, k.transform.position.y);
-        Assert.True(k.upBox.enabled && k.downBox.enabled && k.cameraShake.shakeDuration > 0);
+        Assert.True(k.upBox.enabled && k.downBox.enabled);
         Run("wait 0.2");
         Assert.False(k.upBox.enabled || k.downBox.enabled);
         Assert.Equal(2f, k.transform.position.y);
