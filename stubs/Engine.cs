@@ -44,7 +44,8 @@ namespace UnityEngine
         public GameObject(string name)
         {
             this.name = name;
-            transform = AddComponent<Transform>();
+            transform = new Transform { gameObject = this };
+            components.Add(transform);
             Engine.objects.Add(this);
         }
 
@@ -56,6 +57,7 @@ namespace UnityEngine
             T component = new T();
             component.gameObject = this;
             components.Add(component);
+            Engine.Wake(this);
             return component;
         }
 
@@ -251,7 +253,6 @@ namespace UnityEngine
             Time.frameCount++;
             Input.touches = Input.pending.ToArray();
             Input.pending.Clear();
-            foreach (GameObject root in objects.Where(o => o.transform.parent == null).ToList()) Wake(root);
             List<GameObject> live = objects.Where(o => o.activeInHierarchy).ToList();
             List<Behaviour> behaviours = live.SelectMany(o => o.components).OfType<Behaviour>().ToList();
             foreach (MonoBehaviour b in behaviours.OfType<MonoBehaviour>())
