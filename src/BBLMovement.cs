@@ -46,8 +46,8 @@ public class BBLMovement : MonoBehaviour
         // This is the shared material, so setting _FlashAmount on it affects every renderer using
         // this material, not just this boss.
         characterMaterial = spriteRenderer.sharedMaterial;
-        // Shaking offsets from this local position, so moving the boss after Start leaves shake
-        // centred on the old spot.
+        // Shaking offsets from this local position; SetEnableCartling takes it again when it moves
+        // the boss.
         startPos = transform.localPosition;
 
         characterMaterial.SetFloat("_FlashAmount", 0f); // Reset the shader effect to no flashing 
@@ -127,6 +127,7 @@ public class BBLMovement : MonoBehaviour
     {
         isShaking = false;
         isFlashing = false;
+        transform.localPosition = startPos;
         characterMaterial.SetFloat("_FlashAmount", 0f); // Reset the shader effect to no flashing
     }
 
@@ -173,6 +174,7 @@ public class BBLMovement : MonoBehaviour
             SpawnStarBullet(0);
             this.transform.position = downPos.position;
         }
+        startPos = transform.localPosition;
         animator.SetBool("inGatling", inCartling);
     }
 }

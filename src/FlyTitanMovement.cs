@@ -45,7 +45,8 @@ public class FlyTitanMovement : MonoBehaviour
         }
         // sharedMaterial is changed, so every renderer using this material flashes together.
         characterMaterial = spriteRenderer.sharedMaterial;
-        // Shake offsets are taken from this position captured at start.
+        // Shake offsets are taken from this position captured at start, and again when
+        // SetEnableCartling moves the boss.
         startPos = transform.localPosition;
         characterMaterial.SetFloat("_FlashAmount", 0);
 
@@ -106,6 +107,7 @@ public class FlyTitanMovement : MonoBehaviour
     {
         isShaking = false;
         isFlashing = false;
+        transform.localPosition = startPos;
         characterMaterial.SetFloat("_FlashAmount", 0);
     }
 
@@ -148,6 +150,7 @@ public class FlyTitanMovement : MonoBehaviour
             SpawnStarBullet(0);
             transform.position = downPos.position;
         }
+        startPos = transform.localPosition;
         animator.SetBool("inGatling", inCartling);
     }
 

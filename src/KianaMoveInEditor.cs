@@ -309,10 +309,11 @@ public class KianaMoveInEditor : MonoBehaviour
             if (enableGravity && transform.position.y > lowPos.position.y)
             {
                 // Per-step drop is 7.2·((t+dt)² − t²), so total fall after t seconds is 7.2·t².
-                // After 0.5 s that is 1.8 units. It applies only while above lowPos.
+                // After 0.5 s that is 1.8 units. It applies only while above lowPos, and the last step
+                // stops on it.
                 double timediff = Time.time - gravityStartCalcTime;
                 double calc = 2.0f * Time.deltaTime * timediff + Time.deltaTime * Time.deltaTime;
-                transform.position -= new Vector3(0, (float)(7.2f * calc), 0);
+                transform.position -= new Vector3(0, Mathf.Min((float)(7.2f * calc), transform.position.y - lowPos.position.y), 0);
             }
         }
     }
@@ -613,7 +614,7 @@ public class KianaMoveInEditor : MonoBehaviour
             return;
         }
 
-        StreamReader sr = new StreamReader(path);
+        using StreamReader sr = new StreamReader(path);
 
         // A non-numeric count, or fewer lines than the count, makes this throw.
         int length = int.Parse(sr.ReadLine());
@@ -664,6 +665,7 @@ public class KianaMoveInEditor : MonoBehaviour
         while (!request.isDone) { }
 
         string re = request.downloadHandler.text;
+        request.Dispose();
 
         Debug.Log(re);
         // ","[0] is the char ','.

@@ -55,6 +55,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static float Abs(float f) => Math.Abs(f);
+        public static float Min(float a, float b) => Math.Min(a, b);
     }
 
     /// <summary>Seedable with InitState, so a run repeats.</summary>
@@ -354,6 +355,10 @@ namespace UnityEngine.Networking
         {
             downloadHandler.text = File.Exists(path) ? File.ReadAllText(path) : "";
             isDone = true;
+        }
+
+        public void Dispose()
+        {
         }
     }
 

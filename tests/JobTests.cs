@@ -197,6 +197,15 @@ public class StageTests : GameTest
     }
 
     [Fact]
+    public void ABossStruckWhileItsGatlingHoldsItUpShakesWhereItIs()
+    {
+        var k = Stage("3,60:FlyBBLEnter,90:CartlingStart,120:KOFlyBBLEnter");
+        Until("timeline KOFlyBBLStart played");
+        Assert.Contains("BBL plays BeAttacked", Run("touch 100", "wait 0.1"));
+        Assert.InRange(k.flyBBLMovement.transform.position.y, 1.95f, 2.05f);
+    }
+
+    [Fact]
     public void GatlingBulletsComeWhileItLastsAtLeastFiveFramesApartAndItsStarScores()
     {
         var k = Stage();

@@ -75,6 +75,9 @@ public class TransformationAndEnemyTests : GameTest
         mark = Mark;
         energy.SetEnableCartling(true);
         Assert.Equal(2f, energy.transform.position.y);
+        energy.FlashAndShakeSprite();
+        Run("wait 0.3");
+        Assert.Equal(2f, energy.transform.position.y);
         energy.SpawnCarlingBullet(10);
         energy.SpawnCarlingBullet(12);
         energy.SpawnCarlingBullet(15);
