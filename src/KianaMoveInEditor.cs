@@ -368,11 +368,11 @@ public class KianaMoveInEditor : MonoBehaviour
 
     private void LowMovement()
     {
-        // This flag is true when y is below half of halfDistance.
-        bool isInHigh = transform.position.y < (halfDistance / 2);
+        // She counts as already low when y is below half of halfDistance.
+        bool isInLow = transform.position.y < (halfDistance / 2);
         if (!inAttackingBoss)
         {
-            if (isInHigh)
+            if (isInLow)
             {
                 if (UnityEngine.Random.Range(0, 10) < 5)
                 {
@@ -393,7 +393,7 @@ public class KianaMoveInEditor : MonoBehaviour
             SetEnableGravity(false);
 
             SetDownBoxActive();
-            if (!isInHigh)
+            if (!isInLow)
             {
                 SetUpBoxActive();
             }
