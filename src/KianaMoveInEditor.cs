@@ -677,8 +677,8 @@ public class KianaMoveInEditor : MonoBehaviour
             string[] newLine = splitRe[i].Split(":"[0]);
             // An empty element, such as one after a trailing comma, makes float.Parse throw.
             float frame = float.Parse(newLine[0]);
-            EnermyType movement = (EnermyType)(Enum.Parse(typeof(EnermyType), newLine[1]));
-            enermyList.Enqueue((frame, movement));
+            EnermyType enermyType = (EnermyType)(Enum.Parse(typeof(EnermyType), newLine[1]));
+            enermyList.Enqueue((frame, enermyType));
         }
     }
 
