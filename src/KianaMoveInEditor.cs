@@ -150,8 +150,6 @@ public class KianaMoveInEditor : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        double time = pd.time;
-
         foreach(Touch touch in Input.touches)
         {
             if (touch.phase == TouchPhase.Began)
@@ -171,9 +169,8 @@ public class KianaMoveInEditor : MonoBehaviour
 
     void FixedUpdate()
     {
-        double time = pd.time;
         // For example, 2.5 s of director time gives frame 150.
-        float frame = (float)time * 60f;
+        float frame = (float)pd.time * 60f;
         currentBoss.SpawnCarlingBullet((int)frame);
 
         //读取generated指令
