@@ -1,6 +1,5 @@
 using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class TransformationAndEnemyTests : GameTest
@@ -160,10 +159,9 @@ public class ChartFileTests : GameTest
         string entries = Entries(k);
         k.WriteEnermyDictToFile();
 
-        SceneManager.LoadScene("Stage");
-        Run("wait 0.02");
-        KianaMoveInEditor.instance.ReadFileToEnermyDict();
+        var reread = Stage();
+        reread.ReadFileToEnermyDict();
         Assert.Equal(23, entries.Split("),").Length);
-        Assert.Equal(entries, Entries(KianaMoveInEditor.instance));
+        Assert.Equal(entries, Entries(reread));
     }
 }
